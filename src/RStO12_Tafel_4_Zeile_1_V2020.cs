@@ -44,13 +44,6 @@ namespace Subassembly
                         recompileCodes = true;
                     }
                 }
-                else
-                {
-                    // With the helper library present but no template to compare against, the
-                    // static fields stay null and every later call fails with a
-                    // NullReferenceException.
-                    return;
-                }
             }
 
             if (recompileCodes)

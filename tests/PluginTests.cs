@@ -66,6 +66,14 @@ public class PluginTests : IDisposable
     }
 
     [Fact]
+    public void ABuiltLibraryIsUsedWhenTheTemplateIsGone()
+    {
+        Run();
+        File.Delete(Path.Combine(dir, Template));
+        Assert.Equal(Calls, Run());
+    }
+
+    [Fact]
     public void MissingLibraryAndTemplateOrABrokenTemplateFailTheRun()
     {
         File.Delete(Path.Combine(dir, Template));
