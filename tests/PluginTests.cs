@@ -76,12 +76,11 @@ public class PluginTests : IDisposable
     [Fact]
     public void MissingLibraryAndTemplateOrABrokenTemplateFailTheRun()
     {
-        File.Delete(Path.Combine(dir, Template));
-        Assert.Contains("TypeInitializationException", Run(1));
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Template), Path.Combine(dir, Template));
         Run();
         EditTemplate("not C#", 1);
         Assert.Contains("Failed to compile assembly from source!", Run(1));
         Assert.False(File.Exists(Path.Combine(dir, Library)));
+        File.Delete(Path.Combine(dir, Template));
+        Assert.Contains("TypeInitializationException", Run(1));
     }
 }
