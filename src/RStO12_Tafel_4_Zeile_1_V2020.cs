@@ -73,8 +73,8 @@ namespace Subassembly
         }
 
         /// <summary>
-        /// Any load or reflection failure is swallowed, leaving the fields null; the later Invoke
-        /// calls then fail instead of this one.
+        /// Any load or reflection failure is thrown on with its cause, so the type initializer
+        /// fails here instead of the later Invoke calls.
         /// </summary>
         private static void InitializeMethods(string dllFile)
         {
@@ -82,7 +82,7 @@ namespace Subassembly
             {
                 Assembly assembly = Assembly.LoadFrom(dllFile);
                 // The type name must match the class name inserted into the template, or the
-                // lookup throws and is swallowed.
+                // lookup throws.
                 var subassemblyType = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_4_Zeile_1_V2020", throwOnError: true);
                 _DrawMethod = subassemblyType.GetMethod("Draw");
                 _GetLogicalNamesMethod = subassemblyType.GetMethod("GetLogicalNames");
@@ -91,8 +91,9 @@ namespace Subassembly
 
                 _subassemblyProxy = Activator.CreateInstance(subassemblyType);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load assembly from " + dllFile, ex);
             }
         }
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
