@@ -56,10 +56,10 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.613.0");
 
                 string file_winFormDll = "System.Windows.Forms.dll";
-                string file_dll = "Microsoft.CSharp.dll";
-                string file_dll2 = "System.dll";
+                string file_cSharpDll = "Microsoft.CSharp.dll";
+                string file_systemDll = "System.dll";
 
-                string[] stringArray = new string[] { file_winFormDll, file_dll, file_dll2 };
+                string[] stringArray = new string[] { file_winFormDll, file_cSharpDll, file_systemDll };
 
                 // The old library is removed first so a failed compile cannot leave a stale file
                 // that the next run would accept as current.
