@@ -59,14 +59,14 @@ namespace Subassembly
                 string file_cSharpDll = "Microsoft.CSharp.dll";
                 string file_systemDll = "System.dll";
 
-                string[] stringArray = new string[] { file_winFormDll, file_cSharpDll, file_systemDll };
+                string[] assembliesReferenced = new string[] { file_winFormDll, file_cSharpDll, file_systemDll };
 
                 // The old library is removed first so a failed compile cannot leave a stale file
                 // that the next run would accept as current.
                 if (File.Exists(newDllPath))
                     File.Delete(newDllPath);
 
-                CompileCodes(sourceCodes, stringArray, newDllPath);
+                CompileCodes(sourceCodes, assembliesReferenced, newDllPath);
             }
 
             InitializeMethods(newDllPath);
